@@ -6,9 +6,6 @@ using System.IO;
 
 namespace FileController
 {
-    public delegate void ServerMessagehandler(string message);
-    public delegate void ServerResultHandler(List<Deuce<Deuce<string, FileAssociations>, string>> Files);
-
     /// <summary>
     /// Downloads a page and collects links whose text contains a known file extension.
     /// </summary>
