@@ -131,11 +131,11 @@ namespace AppCore
                 Y = 0;
                 // Each channel takes the nine values 25, 50, ..., 225, giving 9 × 9 × 9 = 729
                 // swatches at alpha 200 after the ten named colours.
-                for (int r = 25; r < 255; r += 25)
+                for (int r = 25; r < 250; r += 25)
                 {
-                    for (int g = 25; g < 255; g += 25)
+                    for (int g = 25; g < 250; g += 25)
                     {
-                        for (int b = 25; b < 255; b += 25)
+                        for (int b = 25; b < 250; b += 25)
                         {
                             Color col = Color.FromArgb(200, (byte)r, (byte)g, (byte)b);
                             actualcount += 1;
