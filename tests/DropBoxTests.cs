@@ -1,11 +1,139 @@
 using System;
+using System.IO;
+using System.IO.IsolatedStorage;
+using System.Net.Http;
+using System.Text;
+using System.Threading;
+using System.Windows;
+using DropBox;
 using FileController;
 using Xunit;
 
 namespace Tests
 {
-    public class DropBoxTests
+    public class DropBoxTests : IDisposable
     {
+        readonly string folder = Path.Combine(Setup.DataHome, "dropbox-" + Guid.NewGuid().ToString("N"));
+        readonly DropBoxServer server;
+
+        public DropBoxTests()
+        {
+            Directory.CreateDirectory(Path.Combine(folder, "Docs", "Sub"));
+            File.WriteAllText(Path.Combine(folder, "readme.txt"), "read me");
+            File.WriteAllText(Path.Combine(folder, "Docs", "a.txt"), "alpha");
+            server = new DropBoxServer(folder);
+            DropBoxManager.ApiAddress = DropBoxManager.ContentAddress = DropBoxManager.AuthorizeAddress = server.Address;
+        }
+
+        public void Dispose() { server.Dispose(); }
+
+        /// <summary>Signs in as a person would: the app asks, the person approves in the browser, the app goes on.</summary>
+        static DropBoxManager LogIn(Action<string> onAuthorizeAddress = null)
+        {
+            var manager = new DropBoxManager { Dispatch = Deployment.Current.Dispatcher };
+            string address = null;
+            var asked = new ManualResetEventSlim();
+            var loggedIn = new ManualResetEventSlim();
+            manager.OAuthRequired += (path, obj) => { address = path; asked.Set(); };
+            manager.UserLogedIn += (sender, e) => loggedIn.Set();
+            manager.Login();
+            Assert.True(asked.Wait(10000));
+            if (onAuthorizeAddress != null) onAuthorizeAddress(address);
+            using (var browser = new HttpClient())
+                browser.GetAsync(address).Result.EnsureSuccessStatusCode();
+            manager.LoginContinue();
+            Assert.True(loggedIn.Wait(10000));
+            return manager;
+        }
+
+        [Fact]
+        public void LoginAsksForAuthorizationThenStoresTheAccessToken()
+        {
+            ApplicationSettings.DropBoxToken = "";
+            string authorize = null;
+            var manager = LogIn(address => authorize = address);
+            Assert.StartsWith(server.Address + "/1/oauth/authorize?oauth_token=", authorize);
+            Assert.Equal(authorize, manager.OAuthURL);
+            Assert.True(manager.LoggedIn);
+            Assert.NotEqual("", ApplicationSettings.DropBoxSecret);
+            Assert.DoesNotContain(ApplicationSettings.DropBoxToken, authorize);
+        }
+
+        [Fact]
+        public void MetaDataListsTheRootAndASubfolder()
+        {
+            var manager = LogIn();
+            string[] directories = null, files = null;
+            var received = new AutoResetEvent(false);
+            manager.MetaDataRecieved += (d, f, m) => { directories = d; files = f; received.Set(); };
+            manager.GetMetaData("", false);
+            Assert.True(received.WaitOne(10000));
+            Assert.Equal(new[] { "Docs" }, directories);
+            Assert.Equal(new[] { "readme.txt" }, files);
+            manager.GetMetaData("Docs/", false);
+            Assert.True(received.WaitOne(10000));
+            Assert.Equal(new[] { "Sub" }, directories);
+            Assert.Equal(new[] { "a.txt" }, files);
+        }
+
+        [Fact]
+        public void MetaHandsTheRequestOnAndFillsItsLists()
+        {
+            LogIn();
+            var meta = new DropBoxMeta();
+            var directories = meta.Directories;
+            var received = new ManualResetEventSlim();
+            meta.MetaDataRecieved += (d, f, m) => received.Set();
+            meta.GetMetaData("Docs", true);
+            Assert.True(received.Wait(10000));
+            Assert.Same(directories, meta.Directories);
+            Assert.Equal(new[] { "Sub" }, meta.Directories);
+            Assert.Equal(new[] { "a.txt" }, meta.Files);
+            Assert.Equal("Docs", meta.Currentpath);
+        }
+
+        [Fact]
+        public void DownloadWritesTheFileIntoTheStore()
+        {
+            var manager = LogIn();
+            var done = new ManualResetEventSlim();
+            manager.DownloadComplete += (sender, e) => done.Set();
+            manager.DownloadFile("Docs/a.txt");
+            Assert.True(done.Wait(10000));
+            using (var store = IsolatedStorageFile.GetUserStoreForApplication())
+            using (var reader = new StreamReader(store.OpenFile("Docs/a.txt", FileMode.Open)))
+                Assert.Equal("alpha", reader.ReadToEnd());
+        }
+
+        [Fact]
+        public void UploadPutsTheFileOnTheServer()
+        {
+            var manager = LogIn();
+            var done = new ManualResetEventSlim();
+            manager.UploadComplete += (sender, e) => done.Set();
+            manager.UploadFile("", "new file.txt", Encoding.UTF8.GetBytes("uploaded"));
+            Assert.True(done.Wait(10000));
+            Assert.Equal("uploaded", File.ReadAllText(Path.Combine(folder, "new file.txt")));
+        }
+
+        [Fact]
+        public void NoAccountOrNoServerRaisesMessage()
+        {
+            string message = null;
+            var said = new AutoResetEvent(false);
+            var manager = new DropBoxManager();
+            manager.Message += m => { message = m; said.Set(); };
+            ApplicationSettings.DropBoxSecret = "";
+            manager.UploadFile("", "x.txt", new byte[1]);
+            Assert.True(said.WaitOne(0));
+            Assert.Equal("You must set up a dropbox account in the settings before you can upload a file.", message);
+
+            server.Dispose();
+            manager.Login();
+            Assert.True(said.WaitOne(10000));
+            Assert.Equal("Unable to connect to the internet at this time, please try again later", message);
+        }
+
         [Fact]
         public void OAuthSignatureMatchesSpecificationExample()
         {

@@ -62,6 +62,13 @@ namespace FileController
         }
 
         public Dispatcher Dispatch { get; set; }
+
+        /// <summary>
+        /// The service addresses; a host may point them at another server, such as one on this machine.
+        /// </summary>
+        public static string ApiAddress { get; set; } = "https://api.dropbox.com";
+        public static string ContentAddress { get; set; } = "https://api-content.dropbox.com";
+        public static string AuthorizeAddress { get; set; } = "https://www.dropbox.com";
         #endregion
 
         #region Events
@@ -130,7 +137,7 @@ namespace FileController
         /// </summary>
         public void Login()
         {
-            Uri baseUrl = new Uri("https://api.dropbox.com/1/oauth/request_token");
+            Uri baseUrl = new Uri(ApiAddress + "/1/oauth/request_token");
             OAuthBase oauthHandler = new OAuthBase();
 
             string nonce = oauthHandler.GenerateNonce();
@@ -171,7 +178,7 @@ namespace FileController
                 oAuthToken = Key[1].Substring(Key[1].IndexOf('=') + 1);
                 oAuthTokenSecret = Key[0].Substring(Key[0].IndexOf('=') + 1);
                 responseText = String.Format("oauth_token={0}&oauth_callback={1}", oAuthToken, Uri.EscapeUriString("http://www.oauth-return.example"));
-                string oAuthUrl = "https://www.dropbox.com/1/oauth/authorize?" + responseText;
+                string oAuthUrl = AuthorizeAddress + "/1/oauth/authorize?" + responseText;
                 oAuthCompleteURL = "http://www.oauth-return.example";
                 oAuthURL = oAuthUrl;
                 // Raised on the request thread; a handler that touches UI must dispatch itself.
@@ -189,7 +196,7 @@ namespace FileController
         /// </summary>
         public void LoginContinue()
         {
-            string url = "https://api.dropbox.com/1/oauth/access_token";
+            string url = ApiAddress + "/1/oauth/access_token";
             OAuthBase oauthHandler = new OAuthBase();
 
             string nonce = oauthHandler.GenerateNonce();
@@ -246,7 +253,7 @@ namespace FileController
 
             if (!dbCacheCheck.ContainsKey(path) || refresh)
             {
-                Uri metaUri = new Uri("https://api.dropbox.com/1/metadata/dropbox/" + path);
+                Uri metaUri = new Uri(ApiAddress + "/1/metadata/dropbox/" + path);
 
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(new Uri(GenerateRequest(metaUri)));
                 request.Method = "Get";
@@ -287,7 +294,7 @@ namespace FileController
             // A reply for an older path is dropped so slow answers cannot overwrite a newer
             // listing.
             string lookupdirecotry = request.RequestUri.AbsoluteUri.Substring(0, request.RequestUri.AbsoluteUri.IndexOf("?"));
-            lookupdirecotry = lookupdirecotry.Replace("https://api.dropbox.com/1/metadata/dropbox/", "");
+            lookupdirecotry = lookupdirecotry.Replace(ApiAddress + "/1/metadata/dropbox/", "");
             if (currentpath.Equals(lookupdirecotry))
             {
                 OnMetaDataRecieved(Directories.ToArray(), Files.ToArray(), this);
@@ -306,7 +313,7 @@ namespace FileController
         public void DownloadFile(string file)
         {
             currentFile = file;
-            Uri contentUri = new Uri("https://api-content.dropbox.com/1/files/dropbox/" + UpperCaseUrlEncode(file));
+            Uri contentUri = new Uri(ContentAddress + "/1/files/dropbox/" + UpperCaseUrlEncode(file));
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create(new Uri(GenerateRequest(contentUri)));
             request.Method = "Get";
             request.BeginGetResponse(new AsyncCallback(DownloadFileCallback), request);
@@ -380,7 +387,7 @@ namespace FileController
                 return;
             }
 
-            Uri contentUri = new Uri("https://api-content.dropbox.com/1/files_put/dropbox/" + UpperCaseUrlEncode(filename));
+            Uri contentUri = new Uri(ContentAddress + "/1/files_put/dropbox/" + UpperCaseUrlEncode(filename));
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create(new Uri(GenerateRequest(contentUri, "PUT")));
             request.Method = "PUT";
             // The body is written in the request-stream callback, so the request and the bytes

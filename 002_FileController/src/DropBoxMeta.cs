@@ -31,18 +31,34 @@ namespace FileController
         public List<string> Files { get; private set; }
 
 
+        DropBoxManager manager = new DropBoxManager();
+        string requestedPath;
+
         public DropBoxMeta()
         {
             Directories = new List<string>();
             Files = new List<string>();
+            manager.MetaDataRecieved += manager_MetaDataRecieved;
         }
 
         /// <summary>
-        /// Empty body: no listing is fetched and MetaDataRecieved is never raised from here.
+        /// Hands the request on to a DropBoxManager; its listing refills Directories and Files, sets
+        /// Currentpath and raises MetaDataRecieved.
         /// </summary>
         public void GetMetaData(string path, bool refresh)
         {
+            requestedPath = path;
+            manager.GetMetaData(path, refresh);
+        }
 
+        void manager_MetaDataRecieved(string[] directories, string[] files, object Manager)
+        {
+            Directories.Clear();
+            Directories.AddRange(directories);
+            Files.Clear();
+            Files.AddRange(files);
+            Currentpath = requestedPath;
+            OnMetaDataRecieved(directories, files, Manager);
         }
 
 
