@@ -20,7 +20,6 @@ namespace System.Windows
         public double Left, Top, Right, Bottom;
         public Thickness(double uniform) : this(uniform, uniform, uniform, uniform) { }
         public Thickness(double left, double top, double right, double bottom) { Left = left; Top = top; Right = right; Bottom = bottom; }
-        public override string ToString() { return Left + "," + Top + "," + Right + "," + Bottom; }
     }
 
     public class DependencyObject
@@ -47,7 +46,7 @@ namespace System.Windows
         }
 
         /// <summary>A finger on the element: its Tap handlers run, then each parent's, up to the page.</summary>
-        public void RaiseTap()
+        internal void RaiseTap()
         {
             var e = new GestureEventArgs();
             for (UIElement element = this; element != null; element = element.Parent)
