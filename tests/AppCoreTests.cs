@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.IO.IsolatedStorage;
+using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
@@ -51,6 +52,10 @@ namespace Tests
         {
             var grid = Named<Grid>(frame, "objGrid");
             Device.WaitFor(() => grid.Children.Count > 0);
+            // the grid is filled in one job of the UI thread: wait until it has finished
+            var rendered = new ManualResetEventSlim();
+            Deployment.Current.Dispatcher.BeginInvoke(() => rendered.Set());
+            rendered.Wait();
             return grid;
         }
 
