@@ -77,7 +77,7 @@ namespace AppCore
         {
             Storyboard storyboard = new Storyboard();
             DoubleAnimation animation = new DoubleAnimation();
-            PropertyPath path = new PropertyPath("objBorder.Opacity");
+            PropertyPath path = new PropertyPath("Opacity");
             animation.Duration = TimeSpan.FromMilliseconds(500);
             animation.To = 1;
             animation.From = 0;
@@ -106,7 +106,7 @@ namespace AppCore
                     {
                         Storyboard storyboard = new Storyboard();
                         DoubleAnimation animation = new DoubleAnimation();
-                        PropertyPath path = new PropertyPath("objBorder.Opacity");
+                        PropertyPath path = new PropertyPath("Opacity");
                         animation.Duration = TimeSpan.FromMilliseconds(500);
                         animation.To = 0;
                         animation.From = 1;
