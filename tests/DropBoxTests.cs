@@ -7,6 +7,8 @@ using System.Threading;
 using System.Windows;
 using DropBox;
 using FileController;
+using FileController.DropBox;
+using Newtonsoft.Json;
 using Xunit;
 
 namespace Tests
@@ -74,6 +76,14 @@ namespace Tests
             Assert.True(received.WaitOne(10000));
             Assert.Equal(new[] { "Sub" }, directories);
             Assert.Equal(new[] { "a.txt" }, files);
+
+            // a folder name that the address escapes, and a size past 32 bits
+            Directory.CreateDirectory(Path.Combine(folder, "My Docs"));
+            File.WriteAllText(Path.Combine(folder, "My Docs", "b.txt"), "beta");
+            manager.GetMetaData("My Docs", false);
+            Assert.True(received.WaitOne(10000));
+            Assert.Equal(new[] { "b.txt" }, files);
+            Assert.Equal(3000000000L, JsonConvert.DeserializeObject<MetadataResponse>("{\"bytes\": 3000000000}").bytes);
         }
 
         [Fact]
@@ -117,12 +127,23 @@ namespace Tests
         }
 
         [Fact]
-        public void NoAccountOrNoServerRaisesMessage()
+        public void FailuresRaiseMessage()
         {
             string message = null;
             var said = new AutoResetEvent(false);
-            var manager = new DropBoxManager();
+            var manager = LogIn();
             manager.Message += m => { message = m; said.Set(); };
+            manager.GetMetaData("Missing", false);
+            Assert.True(said.WaitOne(10000));
+            Assert.Equal("Error reading folder.", message);
+            manager.DownloadFile("missing.txt");
+            Assert.True(said.WaitOne(10000));
+            Assert.Equal("An error has occurred downloading the file, please try again later", message);
+            // the request token was used up by the sign-in, so this exchange is refused
+            manager.LoginContinue();
+            Assert.True(said.WaitOne(10000));
+            Assert.Equal("Unable to connect to the internet at this time, please try again later", message);
+
             ApplicationSettings.DropBoxSecret = "";
             manager.UploadFile("", "x.txt", new byte[1]);
             Assert.True(said.WaitOne(0));

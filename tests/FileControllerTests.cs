@@ -33,6 +33,11 @@ namespace Tests
             using (var stream = store.CreateFile(file)) stream.Write(content, 0, content.Length);
         }
 
+        byte[] Read(string file)
+        {
+            using (var stream = store.OpenFile(file, FileMode.Open)) return stream.ReadToEnd();
+        }
+
         static FileDetails Entry(string source)
         {
             return ApplicationSettings.GetFileSettings().CurrentProgress.FirstOrDefault(d => d.PathFrom == source);
@@ -53,6 +58,15 @@ namespace Tests
             Assert.Contains("report.pdf Storage " + web.Address + "docs/files/report.pdf", found);
             Assert.Contains("song.mp3 Audio " + web.Address + "music/song.mp3", found);
             Assert.Contains("x.txt Text " + web.Address + "docs/x.txt", found);
+
+            // a page that ends with a link's extension
+            web.Files["/docs/end.html"] = Encoding.UTF8.GetBytes("files: 'a.txt");
+            done.Reset();
+            searcher = new FileSearcher(new Uri(web.Address + "docs/end.html"));
+            searcher.ServerResult += files => { results = files; done.Set(); };
+            searcher.Find();
+            Assert.True(done.Wait(10000));
+            Assert.Equal(web.Address + "docs/a.txt", Assert.Single(results).Two);
         }
 
         [Fact]
@@ -96,6 +110,29 @@ namespace Tests
         }
 
         [Fact]
+        public void DownloaderResumesAndTakesAResponseWithoutLength()
+        {
+            var downloader = new FileDownloader();
+            var done = new AutoResetEvent(false);
+            downloader.DownloadComplete += (s, e) => done.Set();
+            web.Files["/n.bin"] = Bytes(700);
+            web.Chunked.Add("/n.bin");
+            downloader.DownloadFile(web.Address + "n.bin", "n.bin", FileAssociations.Storage);
+            Assert.True(done.WaitOne(10000));
+            Assert.Equal(Bytes(700), Read("n.bin"));
+
+            // a saved entry with 300 bytes on disk goes on after them, on the same instance
+            web.Files["/r.bin"] = Bytes(900);
+            Write("r.bin", Bytes(900).Take(300).ToArray());
+            ApplicationSettings.AddFileDetails(new FileDetails { PathFrom = web.Address + "r.bin", PathTo = "r.bin", Length = 900, ProcessedLength = 300 });
+            downloader.DownloadFile(web.Address + "r.bin", "r.bin", FileAssociations.Storage);
+            Assert.True(done.WaitOne(10000));
+            Assert.Equal(Bytes(900), Read("r.bin"));
+            Assert.Equal(900, Entry(web.Address + "r.bin").ProcessedLength);
+            Assert.Equal(100, Entry(web.Address + "r.bin").Progress);
+        }
+
+        [Fact]
         public void DownloaderCancelsByUserOrSystem()
         {
             web.Files["/u.bin"] = web.Files["/s.bin"] = Bytes(600);
@@ -111,7 +148,7 @@ namespace Tests
         }
 
         [Fact]
-        public void DownloaderShowsFileNotFound()
+        public void DownloaderReportsErrors()
         {
             string output = Device.Output(() =>
             {
@@ -119,6 +156,18 @@ namespace Tests
                 Thread.Sleep(1000);
             });
             Assert.Contains("[MessageBox] File not found", output);
+
+            // a file that cannot be written is reported, not taken for downloaded
+            web.Files["/w.bin"] = Bytes(600);
+            var downloader = new FileDownloader();
+            string message = null;
+            bool complete = false;
+            downloader.DownloadComplete += (s, e) => complete = true;
+            downloader.ServerMessage += m => message = m;
+            downloader.DownloadFile(web.Address + "w.bin", "nofolder/w.bin", FileAssociations.Storage);
+            Device.WaitFor(() => message != null);
+            Assert.False(complete);
+            Assert.Equal(DateTime.MinValue, Entry(web.Address + "w.bin").DateDownloaded);
         }
 
         [Fact]
@@ -209,6 +258,15 @@ namespace Tests
             FileManager.DeleteFile("fm/in/c.txt");
             Assert.Equal(new[] { "b.txt" }, FileManager.GetFiles("fm/in/"));
             Assert.Null(FileManager.GetFileStream("fm/in/c.txt"));
+
+            // moving or saving over a longer file keeps none of its old bytes; a failed save says so
+            Write("fm/in/long.txt", Bytes(3000));
+            Write("fm/in/d.txt", Bytes(20));
+            FileManager.MoveFile("fm/in/d.txt", "fm/in/long.txt");
+            Assert.Equal(Bytes(20), Read("fm/in/long.txt"));
+            FileManager.SaveFile("fm/in/long.txt", new MemoryStream(Bytes(10)));
+            Assert.Equal(Bytes(10), Read("fm/in/long.txt"));
+            Assert.ThrowsAny<Exception>(() => FileManager.SaveFile("nofolder/x.txt", new MemoryStream(Bytes(10))));
         }
 
         [Fact]
@@ -253,6 +311,10 @@ namespace Tests
             list.Sort();
             Assert.Equal(1, list[0].One);
             Assert.Equal(0, a.CompareTo(new Deuce<int, string>(2, "other")));
+            var empty = new Deuce<string, string>();
+            Assert.True(empty.Equals(new Deuce<string, string>()));
+            Assert.Equal(empty.GetHashCode(), new Deuce<string, string>().GetHashCode());
+            Assert.Equal("", empty.ToString());
         }
     }
 }

@@ -11,6 +11,8 @@ namespace Tests
     {
         readonly HttpListener listener = new HttpListener();
         public readonly Dictionary<string, byte[]> Files = new Dictionary<string, byte[]>();
+        /// <summary>Paths served without a content length.</summary>
+        public readonly HashSet<string> Chunked = new HashSet<string>();
         public readonly string Address;
 
         public WebServer()
@@ -34,7 +36,7 @@ namespace Tests
                 byte[] body;
                 if (Files.TryGetValue(context.Request.Url.AbsolutePath, out body))
                 {
-                    context.Response.ContentLength64 = body.Length;
+                    if (!Chunked.Contains(context.Request.Url.AbsolutePath)) context.Response.ContentLength64 = body.Length;
                     context.Response.OutputStream.Write(body, 0, body.Length);
                 }
                 else

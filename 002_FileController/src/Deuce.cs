@@ -53,9 +53,9 @@ namespace FileController
             if (obj is Deuce<X, Y>)
             {
                 bool returnValue = true;
-                if (!this.One.Equals((obj as Deuce<X, Y>).One))
+                if (!object.Equals(this.One, (obj as Deuce<X, Y>).One))
                     returnValue = false;
-                if (!this.Two.Equals((obj as Deuce<X, Y>).Two))
+                if (!object.Equals(this.Two, (obj as Deuce<X, Y>).Two))
                     returnValue = false;
                 return returnValue;
             }
@@ -66,8 +66,8 @@ namespace FileController
         public override int GetHashCode()
         {
             // XOR of both hashes keeps equal pairs hashing alike, as Equals requires both members
-            // to match.
-            return this.One.GetHashCode() ^ this.Two.GetHashCode();
+            // to match; a null member hashes as 0.
+            return (this.One == null ? 0 : this.One.GetHashCode()) ^ (this.Two == null ? 0 : this.Two.GetHashCode());
         }
 
         /// <summary>
@@ -75,7 +75,7 @@ namespace FileController
         /// </summary>
         public override string ToString()
         {
-            return One.ToString();
+            return One == null ? string.Empty : One.ToString();
         }
     }
 }

@@ -171,6 +171,7 @@ namespace FileController
                 WebResponse response = request.EndGetResponse(ar);
 
                 string responseText = new StreamReader(response.GetResponseStream()).ReadToEnd();
+                response.Close();
                 string[] Key = responseText.Split('&');
                 // Reads the reply by position: the second pair is taken as the token and the first
                 // as its secret. A reply with fewer than two pairs throws here and ends in the
@@ -222,17 +223,24 @@ namespace FileController
 
         private void LoginContinueCallback(IAsyncResult ar)
         {
-            HttpWebRequest request = (HttpWebRequest)ar.AsyncState;
-            WebResponse response = request.EndGetResponse(ar);
+            try
+            {
+                HttpWebRequest request = (HttpWebRequest)ar.AsyncState;
+                WebResponse response = request.EndGetResponse(ar);
 
-            StreamReader responseStream = new StreamReader(response.GetResponseStream());
-            string responseString = responseStream.ReadToEnd();
-            string[] Key = responseString.Split('&');
-            // Same position rule as LoginCallback. There is no catch here, so a failed exchange
-            // throws inside the callback.
-            ApplicationSettings.DropBoxToken = Key[1].Substring(Key[1].IndexOf('=') + 1);
-            ApplicationSettings.DropBoxSecret = Key[0].Substring(Key[0].IndexOf('=') + 1);
-            OnUserLogedIn(this, EventArgs.Empty);
+                StreamReader responseStream = new StreamReader(response.GetResponseStream());
+                string responseString = responseStream.ReadToEnd();
+                response.Close();
+                string[] Key = responseString.Split('&');
+                // Same position rule as LoginCallback; a failed exchange ends in the same message.
+                ApplicationSettings.DropBoxToken = Key[1].Substring(Key[1].IndexOf('=') + 1);
+                ApplicationSettings.DropBoxSecret = Key[0].Substring(Key[0].IndexOf('=') + 1);
+                OnUserLogedIn(this, EventArgs.Empty);
+            }
+            catch (Exception e)
+            {
+                OnMessage("Unable to connect to the internet at this time, please try again later");
+            }
         }
 
         #endregion
@@ -263,41 +271,50 @@ namespace FileController
 
         private void MetaDataCallback(IAsyncResult ar)
         {
-            HttpWebRequest request = (HttpWebRequest)ar.AsyncState;
-
-            WebResponse response = request.EndGetResponse(ar);
-
-            StreamReader responseStream = new StreamReader(response.GetResponseStream());
-
-            string responseString = responseStream.ReadToEnd();
-
-            JObject metaData = JObject.Parse(responseString);
-            JArray md = (JArray)metaData["contents"];
-
-            List<string> Files = new List<string>();
-            List<string> Directories = new List<string>();
-
-            foreach(JToken item in md)
+            try
             {
-                if((bool)item["is_dir"])
+                HttpWebRequest request = (HttpWebRequest)ar.AsyncState;
+
+                WebResponse response = request.EndGetResponse(ar);
+
+                StreamReader responseStream = new StreamReader(response.GetResponseStream());
+
+                string responseString = responseStream.ReadToEnd();
+                response.Close();
+
+                JObject metaData = JObject.Parse(responseString);
+                JArray md = (JArray)metaData["contents"];
+
+                List<string> Files = new List<string>();
+                List<string> Directories = new List<string>();
+
+                foreach(JToken item in md)
                 {
-                    // Only the name is kept, for example "/Docs/a.txt" becomes "a.txt".
-                    Directories.Add(GetPath((string)item["path"]));
+                    if((bool)item["is_dir"])
+                    {
+                        // Only the name is kept, for example "/Docs/a.txt" becomes "a.txt".
+                        Directories.Add(GetPath((string)item["path"]));
+                    }
+                    else
+                    {
+                        Files.Add(GetPath((string)item["path"]));
+                    }
                 }
-                else
+
+                // Recovers the folder from the request URL by removing the query and the fixed prefix,
+                // and unescaping what is left.
+                // A reply for an older path is dropped so slow answers cannot overwrite a newer
+                // listing.
+                string lookupdirecotry = request.RequestUri.AbsoluteUri.Substring(0, request.RequestUri.AbsoluteUri.IndexOf("?"));
+                lookupdirecotry = Uri.UnescapeDataString(lookupdirecotry.Replace(ApiAddress + "/1/metadata/dropbox/", ""));
+                if (currentpath.Equals(lookupdirecotry))
                 {
-                    Files.Add(GetPath((string)item["path"]));
+                    OnMetaDataRecieved(Directories.ToArray(), Files.ToArray(), this);
                 }
             }
-
-            // Recovers the folder from the request URL by removing the query and the fixed prefix.
-            // A reply for an older path is dropped so slow answers cannot overwrite a newer
-            // listing.
-            string lookupdirecotry = request.RequestUri.AbsoluteUri.Substring(0, request.RequestUri.AbsoluteUri.IndexOf("?"));
-            lookupdirecotry = lookupdirecotry.Replace(ApiAddress + "/1/metadata/dropbox/", "");
-            if (currentpath.Equals(lookupdirecotry))
+            catch (Exception e)
             {
-                OnMetaDataRecieved(Directories.ToArray(), Files.ToArray(), this);
+                OnMessage("Error reading folder.");
             }
         }
 
@@ -321,27 +338,34 @@ namespace FileController
 
         private void DownloadFileCallback(IAsyncResult ar)
         {
-            HttpWebRequest request = (HttpWebRequest)ar.AsyncState;
-
-            WebResponse response = request.EndGetResponse(ar);
-
-            using (Stream responseStream = response.GetResponseStream())
+            try
             {
-                using (MemoryStream melon = new MemoryStream())
+                HttpWebRequest request = (HttpWebRequest)ar.AsyncState;
+
+                WebResponse response = request.EndGetResponse(ar);
+
+                using (Stream responseStream = response.GetResponseStream())
                 {
-                    // Copies in 1024-byte chunks until Read returns 0; writing a 0-length chunk at
-                    // the end is harmless.
-                    byte[] buffer = new byte[1024];
-                    int count;
-
-                    do
+                    using (MemoryStream melon = new MemoryStream())
                     {
-                        count = responseStream.Read(buffer, 0, buffer.Length);
-                        melon.Write(buffer, 0, count);
-                    } while (count > 0);
+                        // Copies in 1024-byte chunks until Read returns 0; writing a 0-length chunk at
+                        // the end is harmless.
+                        byte[] buffer = new byte[1024];
+                        int count;
 
-                    DownloadCompleted(melon.ToArray());
+                        do
+                        {
+                            count = responseStream.Read(buffer, 0, buffer.Length);
+                            melon.Write(buffer, 0, count);
+                        } while (count > 0);
+
+                        DownloadCompleted(melon.ToArray());
+                    }
                 }
+            }
+            catch (Exception e)
+            {
+                OnMessage("An error has occurred downloading the file, please try again later");
             }
         }
 
@@ -361,9 +385,10 @@ namespace FileController
                             iso.CreateDirectory(Path.GetDirectoryName(currentFile));
                         }
                         
-                        IsolatedStorageFileStream isof = iso.CreateFile(currentFile);
-                        isof.Write(content, 0, content.Length);
-                        isof.Close();
+                        using (IsolatedStorageFileStream isof = iso.CreateFile(currentFile))
+                        {
+                            isof.Write(content, 0, content.Length);
+                        }
                         currentFile = null;
                     }
 
@@ -383,7 +408,7 @@ namespace FileController
         {
             if (string.IsNullOrWhiteSpace(ApplicationSettings.DropBoxSecret))
             {
-                this.Message("You must set up a dropbox account in the settings before you can upload a file.");
+                OnMessage("You must set up a dropbox account in the settings before you can upload a file.");
                 return;
             }
 
@@ -397,13 +422,20 @@ namespace FileController
 
         private void UploadFileRequestCallback(IAsyncResult ar)
         {
-            Deuce<HttpWebRequest, byte[]> de = (Deuce<HttpWebRequest, byte[]>)ar.AsyncState;
-            Stream requestStream = de.One.EndGetRequestStream(ar);
+            try
+            {
+                Deuce<HttpWebRequest, byte[]> de = (Deuce<HttpWebRequest, byte[]>)ar.AsyncState;
+                using (Stream requestStream = de.One.EndGetRequestStream(ar))
+                {
+                    requestStream.Write(de.Two, 0, de.Two.Length);
+                }
 
-            requestStream.Write(de.Two, 0, de.Two.Length);
-            requestStream.Close();
-
-            de.One.BeginGetResponse(new AsyncCallback(UploadFileCallback), de.One);
+                de.One.BeginGetResponse(new AsyncCallback(UploadFileCallback), de.One);
+            }
+            catch (Exception e)
+            {
+                OnMessage("Error uploading file.");
+            }
         }
 
         private void UploadFileCallback(IAsyncResult ar)
@@ -417,6 +449,7 @@ namespace FileController
                 StreamReader responseStream = new StreamReader(response.GetResponseStream());
 
                 string responseString = responseStream.ReadToEnd();
+                response.Close();
                 responseString = responseString ?? "";
 
                 Dispatch.BeginInvoke(() =>

@@ -19,8 +19,8 @@ namespace FileController
     {
         private FileDetails CurrentFile;
         /// <summary>
-        /// Bytes written across all runs of this instance; it is never reset, so a second download
-        /// on the same instance starts from the first one's count.
+        /// Bytes of the current file on disk; each download starts it from the entry's processed
+        /// length.
         /// </summary>
         private long currentLength;
         /// <summary>
@@ -96,6 +96,7 @@ namespace FileController
  	        // The callback reads CurrentFile rather than the request, so starting another download
  	        // before this one finishes redirects the running callback to the new entry.
  	        CurrentFile = fp;
+            currentLength = fp.ProcessedLength;
             HttpWebRequest request = WebRequest.Create(new Uri(fp.PathFrom)) as HttpWebRequest;
             
             request.BeginGetResponse(new AsyncCallback(HttpWebRequestButton_Callback), request);
@@ -118,6 +119,7 @@ namespace FileController
                 return;
             }
             IsolatedStorageFileStream myfile = null;
+            string error = null;
             Stream stream = response.GetResponseStream();
             try
             {
@@ -147,10 +149,16 @@ namespace FileController
                     int count;
 
                     byte[] buffer = new byte[read];
-                    // Skips the bytes already saved so they are not written twice. This only works
-                    // on a seekable stream; otherwise the exception lands in the catch below.
-                    if (CurrentFile.ProcessedLength > 0)
+                    // Skips the bytes already saved so they are not written twice. A network stream
+                    // cannot seek, so there they are read and dropped.
+                    if (CurrentFile.ProcessedLength > 0 && stream.CanSeek)
                         stream.Seek(CurrentFile.ProcessedLength, SeekOrigin.Begin);
+                    else
+                    {
+                        long skip = CurrentFile.ProcessedLength;
+                        while (skip > 0 && (count = stream.Read(buffer, offset, (int)Math.Min(read, skip))) > 0)
+                            skip -= count;
+                    }
 
                     while ((count = stream.Read(buffer, offset, read)) > 0)
                     {
@@ -179,8 +187,8 @@ namespace FileController
                         }
 
                         // Shrinks the final read to the bytes left. Example: length 1,000 and 900
-                        // read gives 100.
-                        if (CurrentFile.Length - totalRead <= 256)
+                        // read gives 100. An unknown length (-1) leaves the read size as it is.
+                        if (CurrentFile.Length >= 0 && CurrentFile.Length - totalRead <= 256)
                         {
                             read = (int)(CurrentFile.Length - totalRead);
                         }
@@ -195,9 +203,10 @@ namespace FileController
             }
             catch (Exception x)
             {
-                // Read errors are swallowed. The finally block below still runs and, with no
-                // cancel flag set, marks the file as downloaded.
+                // A read or write error keeps the partial file and its entry, as a system cancel
+                // does, and is reported through ServerMessage once the file is closed.
                 var msg = x.Message;
+                error = msg;
             }
             finally
             {
@@ -226,13 +235,15 @@ namespace FileController
                 }
                 else
                 {
-                    if (SystemCancel)
+                    if (SystemCancel || error != null)
                     {
                         ApplicationSettings.UpdateFileDetails(CurrentFile);
+                        if (error != null)
+                            OnServerMessage(error);
                     }
                     else
                     {
-                        // Reached on normal completion, and also after any error caught above.
+                        // Reached on normal completion only.
                         CurrentFile.DateDownloaded = DateTime.Now;
                         ApplicationSettings.UpdateFileDetails(CurrentFile);
                         OnCopyComplete(this, new EventArgs());
@@ -260,6 +271,7 @@ namespace FileController
             StreamResourceInfo sr = new StreamResourceInfo(e.Result, null);
 
             IsolatedStorageFileStream myfile = null;
+            string error = null;
             Stream stream = sr.Stream;
             try
             {
@@ -287,8 +299,14 @@ namespace FileController
                     int count;
 
                     byte[] buffer = new byte[read];
-                    if (CurrentFile.ProcessedLength > 0)
+                    if (CurrentFile.ProcessedLength > 0 && stream.CanSeek)
                         stream.Seek(CurrentFile.ProcessedLength, SeekOrigin.Begin);
+                    else
+                    {
+                        long skip = CurrentFile.ProcessedLength;
+                        while (skip > 0 && (count = stream.Read(buffer, offset, (int)Math.Min(read, skip))) > 0)
+                            skip -= count;
+                    }
 
                     while ((count = stream.Read(buffer, offset, read)) > 0)
                     {
@@ -310,7 +328,7 @@ namespace FileController
                             OnPercentageUpdate(this, new EventArgs());
                         }
 
-                        if (CurrentFile.Length - totalRead <= 256)
+                        if (CurrentFile.Length >= 0 && CurrentFile.Length - totalRead <= 256)
                         {
                             read = (int)(CurrentFile.Length - totalRead);
                         }
@@ -324,6 +342,7 @@ namespace FileController
             catch (Exception x)
             {
                 var msg = x.Message;
+                error = msg;
             }
             finally
             {
@@ -351,9 +370,11 @@ namespace FileController
                 }
                 else
                 {
-                    if (SystemCancel)
+                    if (SystemCancel || error != null)
                     {
                         ApplicationSettings.UpdateFileDetails(CurrentFile);
+                        if (error != null)
+                            OnServerMessage(error);
                     }
                     else
                     {

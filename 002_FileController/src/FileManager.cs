@@ -100,7 +100,7 @@ namespace FileController
                 }
                 catch (Exception x)
                 {
-                    x.ToString();
+                    throw;
                 }
             }
         }
@@ -154,19 +154,21 @@ namespace FileController
 
                 using (IsolatedStorageFile myIsolatedStorage = IsolatedStorageFile.GetUserStoreForApplication())
                 {
-                    // OpenOrCreate does not truncate, so a shorter new file leaves the old file's
-                    // trailing bytes in place.
-                    IsolatedStorageFileStream myfile = myIsolatedStorage.OpenFile(filename, System.IO.FileMode.OpenOrCreate);
-
-                    byte[] bytes = StreamHelper.ReadToEnd(file);
-                    myfile.Write(bytes, 0, bytes.Length);
-                    file.Close();
-                    myfile.Close();
+                    // Create truncates an existing file, so none of its old bytes remain.
+                    using (file)
+                    using (IsolatedStorageFileStream myfile = myIsolatedStorage.OpenFile(filename, System.IO.FileMode.Create))
+                    {
+                        byte[] bytes = StreamHelper.ReadToEnd(file);
+                        myfile.Write(bytes, 0, bytes.Length);
+                        file.Close();
+                        myfile.Close();
+                    }
                 }
             }
             catch
             {
-
+                // The caller learns that the file was not saved.
+                throw;
             }
             
         }
@@ -194,7 +196,7 @@ namespace FileController
             }
             catch (Exception x)
             {
-                x.Message.ToString();
+                throw;
             }
         }
 
@@ -206,22 +208,23 @@ namespace FileController
                 {
                     if (!myIsolatedStorage.FileExists(source))
                         return;
-                    IsolatedStorageFileStream myfileor = myIsolatedStorage.OpenFile(source, System.IO.FileMode.Open);
+                    using (IsolatedStorageFileStream myfileor = myIsolatedStorage.OpenFile(source, System.IO.FileMode.Open))
                     // Copies and then deletes the source, which also removes the source's
-                    // thumbnail.
-                    IsolatedStorageFileStream myfile = myIsolatedStorage.OpenFile(dest, System.IO.FileMode.OpenOrCreate);
-
-                    byte[] bytes = StreamHelper.ReadToEnd(myfileor);
-                    myfile.Write(bytes, 0, bytes.Length);
-                    myfileor.Close();
-                    myfile.Close();
+                    // thumbnail. Create truncates an existing destination.
+                    using (IsolatedStorageFileStream myfile = myIsolatedStorage.OpenFile(dest, System.IO.FileMode.Create))
+                    {
+                        byte[] bytes = StreamHelper.ReadToEnd(myfileor);
+                        myfile.Write(bytes, 0, bytes.Length);
+                        myfileor.Close();
+                        myfile.Close();
+                    }
 
                     DeleteFile(source);
                 }
             }
             catch (Exception x)
             {
-                x.Message.ToString();
+                throw;
             }
         }
 
@@ -347,11 +350,18 @@ namespace FileController
                 {
                     foreach (var file in GetFiles(directory))
                     {
-                        using (Stream stream = myIsolatedStorage.OpenFile(directory + file, System.IO.FileMode.Open))
+                        // A file that fails to open is passed over; the rest are still counted.
+                        try
                         {
-                            stats.One++;
-                            stats.Two = stats.Two + (stream.Length / 1000);
+                            using (Stream stream = myIsolatedStorage.OpenFile(directory + file, System.IO.FileMode.Open))
+                            {
+                                stats.One++;
+                                stats.Two = stats.Two + (stream.Length / 1000);
 
+                            }
+                        }
+                        catch (Exception)
+                        {
                         }
                     }
                 }

@@ -49,6 +49,7 @@ namespace FileController
         /// </summary>
         void wc_OpenReadCompleted(object sender, OpenReadCompletedEventArgs e)
         {
+            (sender as WebClient).Dispose();
             if (e.Error != null )
             {
                 OnServerMessage("Unable to find any results at the URL: " + Location.AbsoluteUri);
@@ -143,9 +144,9 @@ namespace FileController
                         }
                     }
 
-                    // Moves on five characters past the match; the loop stops once IndexOf returns
-                    // -1.
-                    previous = res + 5;
+                    // Moves on five characters past the match, at most to the end of the page; the
+                    // loop stops once IndexOf returns -1.
+                    previous = Math.Min(res + 5, result.Length);
                     res = result.IndexOf(e.Extention, previous, StringComparison.OrdinalIgnoreCase);
                 }
             }

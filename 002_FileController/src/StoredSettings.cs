@@ -59,9 +59,9 @@ namespace FileController
         }
         public override int GetHashCode()
         {
-            // Hashes PathFrom case-sensitively even though Equals ignores case. A null PathFrom
-            // throws in both Equals and GetHashCode.
-            return PathFrom.GetHashCode();
+            // Hashes PathFrom ignoring case, as Equals compares it. A null PathFrom throws in both
+            // Equals and GetHashCode.
+            return StringComparer.CurrentCultureIgnoreCase.GetHashCode(PathFrom);
         }
     }
 }

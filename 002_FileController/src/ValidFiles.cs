@@ -63,16 +63,15 @@ namespace FileController
 
         public override bool Equals(object obj)
         {
-            return obj is FileAssociation && Extention.Equals(((FileAssociation)obj).Extention, StringComparison.CurrentCultureIgnoreCase);
+            return obj is FileAssociation && Extention.Equals(((FileAssociation)obj).Extention, StringComparison.OrdinalIgnoreCase);
         }
 
         /// <summary>
-        /// Hashes the extension as written, so two entries that are equal by Equals but differ in
-        /// case can hash differently; keep this in mind before putting them in a hash-based set.
+        /// Hashes the extension ignoring case, as Equals compares it.
         /// </summary>
         public override int GetHashCode()
         {
-            return Extention.GetHashCode();
+            return StringComparer.OrdinalIgnoreCase.GetHashCode(Extention);
         }
     }
 

@@ -7,7 +7,7 @@ namespace FileController.DropBox
     {
         public string hash { get; set; }
         public bool thumb_exists { get; set; }
-        public int bytes { get; set; }
+        public long bytes { get; set; }
         public string path { get; set; }
         public string size { get; set; }
         public string root { get; set; }
