@@ -93,10 +93,10 @@ namespace AppCore
             // is built; Render itself is posted back to the UI thread.
             Thread thr = new Thread(() => {
                 Thread.Sleep(400);
-                this.Dispatcher.BeginInvoke((System.Action)(() =>
+                this.Dispatcher.BeginInvoke(() =>
                 {
                     Render();
-                }));
+                });
             });
             thr.Start();
             
@@ -145,13 +145,13 @@ namespace AppCore
                                 Height = h,
                                 VerticalAlignment = VerticalAlignment.Top,
                                 HorizontalAlignment = HorizontalAlignment.Left,
-                                Margin = new Thickness((double)(X * this.CellSize + this.CellPadding), (double)(Y * this.CellSize + this.CellPadding), (double)this.CellPadding, (double)this.CellPadding),
+                                Margin = new Thickness(X * this.CellSize + this.CellPadding, Y * this.CellSize + this.CellPadding, this.CellPadding, this.CellPadding),
                                 Tag = col,
                                 Background = new SolidColorBrush(col),
                                 Name = (total++).ToString()
                             };
 
-                            c.Tap += new System.EventHandler<System.Windows.Input.GestureEventArgs>(g_Tap);
+                            c.Tap += new System.EventHandler<System.Windows.Input.GestureEventArgs>(ColorSquare_Tap);
                             objGrid.Children.Add(c);
                             Y++;
                             // Columns hold ten cells (Y from 0 to 9); the grid grows sideways,
@@ -183,18 +183,18 @@ namespace AppCore
                 Height = height,
                 VerticalAlignment = VerticalAlignment.Top,
                 HorizontalAlignment = HorizontalAlignment.Left,
-                Margin = new Thickness((double)(X * this.CellSize + this.CellPadding), (double)(Y * this.CellSize + this.CellPadding), (double)this.CellPadding, (double)this.CellPadding),
+                Margin = new Thickness(X * this.CellSize + this.CellPadding, Y * this.CellSize + this.CellPadding, this.CellPadding, this.CellPadding),
                 Tag = item,
                 Opacity = 1,
                 Background = new SolidColorBrush(item),
                 Name = index.ToString()
             };
 
-            returnval.Tap += new System.EventHandler<System.Windows.Input.GestureEventArgs>(g_Tap);
+            returnval.Tap += new System.EventHandler<System.Windows.Input.GestureEventArgs>(ColorSquare_Tap);
             return returnval;
         }
 
-        void g_Tap(object sender, System.Windows.Input.GestureEventArgs e)
+        void ColorSquare_Tap(object sender, System.Windows.Input.GestureEventArgs e)
         {
             // The tag holds the swatch's colour, set when the cell was created.
             Color item = (Color)((Grid)sender).Tag;
