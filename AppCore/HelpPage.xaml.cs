@@ -34,7 +34,7 @@ namespace AppCore
         {
             base.OnNavigatedTo(e);
             this.LayoutRoot.Background = ThemeManager.GetThemeImageBrush();
-            ThemeDetails details = ThemeManager.GetThemeDetails();
+            ThemeManager.GetThemeDetails();
             // Clearing first forces the bindings to read AccentBrush and FontBrush again, since
             // assigning the same object would not refresh them and the theme may have changed
             // since the last visit.

@@ -95,7 +95,7 @@ namespace AppCore
             #region sets colors
             // Called for its side effect of loading saved colours into ThemeManager before the
             // brushes are read; the result is not used.
-            var details = ThemeManager.GetThemeDetails();
+            ThemeManager.GetThemeDetails();
 
             // Clearing first makes Silverlight re-run every binding; setting the same object twice
             // in a row would not refresh the brushes.

@@ -11,7 +11,7 @@ namespace AppCore
 {
     public partial class SilentNotification : UserControl
     {
-        private System.Threading.Timer t;
+        private System.Threading.Timer timer;
 
         public string Text
         {
@@ -64,7 +64,7 @@ namespace AppCore
             // The timer first fires after 2000 ms and then every 800 ms; each tick calls FadeOut,
             // so one tick starts the fade and a later tick, seeing opacity below 1, closes the
             // popup.
-            t = new System.Threading.Timer(new TimerCallback(TimeHandle), null, 2000, 800);
+            timer = new System.Threading.Timer(new TimerCallback(TimeHandle), null, 2000, 800);
         }
 
 
@@ -118,8 +118,8 @@ namespace AppCore
                     }
                     else
                     {
-                        t.Dispose();
-                        t = null;
+                        timer.Dispose();
+                        timer = null;
                         this.objPopup.IsOpen = false;
                     }
                 }

@@ -33,7 +33,7 @@ namespace AppCore
 
             #region sets colors
             // Loads saved colours into ThemeManager before the bindings are re-evaluated below.
-            var details = ThemeManager.GetThemeDetails();
+            ThemeManager.GetThemeDetails();
 
             // Null first forces the bindings to re-read AccentBrush and FontBrush.
             DataContext = null;

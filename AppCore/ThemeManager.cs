@@ -106,8 +106,7 @@ namespace AppCore
         {
             using (var isoStore = IsolatedStorageFile.GetUserStoreForApplication())
             {
-                var filename = ImageFile;
-                if (isoStore.FileExists(filename)) isoStore.DeleteFile(filename);
+                if (isoStore.FileExists(ImageFile)) isoStore.DeleteFile(ImageFile);
             }
         }
 
