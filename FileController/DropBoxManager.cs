@@ -172,12 +172,12 @@ namespace FileController
 
                 string responseText = new StreamReader(response.GetResponseStream()).ReadToEnd();
                 response.Close();
-                string[] Key = responseText.Split('&');
+                string[] pairs = responseText.Split('&');
                 // Reads the reply by position: the second pair is taken as the token and the first
                 // as its secret. A reply with fewer than two pairs throws here and ends in the
                 // generic message.
-                oAuthToken = Key[1].Substring(Key[1].IndexOf('=') + 1);
-                oAuthTokenSecret = Key[0].Substring(Key[0].IndexOf('=') + 1);
+                oAuthToken = pairs[1].Substring(pairs[1].IndexOf('=') + 1);
+                oAuthTokenSecret = pairs[0].Substring(pairs[0].IndexOf('=') + 1);
                 responseText = String.Format("oauth_token={0}&oauth_callback={1}", oAuthToken, Uri.EscapeUriString("http://www.oauth-return.example"));
                 string oAuthUrl = AuthorizeAddress + "/1/oauth/authorize?" + responseText;
                 oAuthCompleteURL = "http://www.oauth-return.example";
@@ -231,10 +231,10 @@ namespace FileController
                 StreamReader responseStream = new StreamReader(response.GetResponseStream());
                 string responseString = responseStream.ReadToEnd();
                 response.Close();
-                string[] Key = responseString.Split('&');
+                string[] pairs = responseString.Split('&');
                 // Same position rule as LoginCallback; a failed exchange ends in the same message.
-                ApplicationSettings.DropBoxToken = Key[1].Substring(Key[1].IndexOf('=') + 1);
-                ApplicationSettings.DropBoxSecret = Key[0].Substring(Key[0].IndexOf('=') + 1);
+                ApplicationSettings.DropBoxToken = pairs[1].Substring(pairs[1].IndexOf('=') + 1);
+                ApplicationSettings.DropBoxSecret = pairs[0].Substring(pairs[0].IndexOf('=') + 1);
                 OnUserLogedIn(this, EventArgs.Empty);
             }
             catch (Exception e)
@@ -293,11 +293,11 @@ namespace FileController
                     if((bool)item["is_dir"])
                     {
                         // Only the name is kept, for example "/Docs/a.txt" becomes "a.txt".
-                        Directories.Add(GetPath((string)item["path"]));
+                        Directories.Add(GetName((string)item["path"]));
                     }
                     else
                     {
-                        Files.Add(GetPath((string)item["path"]));
+                        Files.Add(GetName((string)item["path"]));
                     }
                 }
 
@@ -305,9 +305,9 @@ namespace FileController
                 // and unescaping what is left.
                 // A reply for an older path is dropped so slow answers cannot overwrite a newer
                 // listing.
-                string lookupdirecotry = request.RequestUri.AbsoluteUri.Substring(0, request.RequestUri.AbsoluteUri.IndexOf("?"));
-                lookupdirecotry = Uri.UnescapeDataString(lookupdirecotry.Replace(ApiAddress + "/1/metadata/dropbox/", ""));
-                if (currentpath.Equals(lookupdirecotry))
+                string lookupDirectory = request.RequestUri.AbsoluteUri.Substring(0, request.RequestUri.AbsoluteUri.IndexOf("?"));
+                lookupDirectory = Uri.UnescapeDataString(lookupDirectory.Replace(ApiAddress + "/1/metadata/dropbox/", ""));
+                if (currentpath.Equals(lookupDirectory))
                 {
                     OnMetaDataRecieved(Directories.ToArray(), Files.ToArray(), this);
                 }
@@ -346,7 +346,7 @@ namespace FileController
 
                 using (Stream responseStream = response.GetResponseStream())
                 {
-                    using (MemoryStream melon = new MemoryStream())
+                    using (MemoryStream memoryStream = new MemoryStream())
                     {
                         // Copies in 1024-byte chunks until Read returns 0; writing a 0-length chunk at
                         // the end is harmless.
@@ -356,10 +356,10 @@ namespace FileController
                         do
                         {
                             count = responseStream.Read(buffer, 0, buffer.Length);
-                            melon.Write(buffer, 0, count);
+                            memoryStream.Write(buffer, 0, count);
                         } while (count > 0);
 
-                        DownloadCompleted(melon.ToArray());
+                        DownloadCompleted(memoryStream.ToArray());
                     }
                 }
             }
@@ -476,7 +476,7 @@ namespace FileController
         }
         #endregion
 
-        private string GetPath(string item)
+        private string GetName(string item)
         {
             return Path.GetFileName(item);
         }
