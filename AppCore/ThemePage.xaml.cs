@@ -9,7 +9,6 @@ using Microsoft.Phone.Controls;
 using Microsoft.Phone.Tasks;
 using System.IO;
 using System.IO.IsolatedStorage;
-using System.Windows.Resources;
 
 namespace AppCore
 {

@@ -4,7 +4,6 @@ using System.Net;
 using System.IO;
 using System.IO.IsolatedStorage;
 using System.Windows;
-using System.Windows.Resources;
 using System.Windows.Controls;
 using System.Windows.Ink;
 using System.Windows.Media.Animation;
@@ -99,14 +98,14 @@ namespace FileController
             currentLength = fp.ProcessedLength;
             HttpWebRequest request = WebRequest.Create(new Uri(fp.PathFrom)) as HttpWebRequest;
             
-            request.BeginGetResponse(new AsyncCallback(HttpWebRequestButton_Callback), request);
+            request.BeginGetResponse(new AsyncCallback(DownloadFileCallback), request);
         }
 
         /// <summary>
         /// Runs on a background thread, so the message box is sent through the dispatcher, and the
         /// pause loop sleeps here without blocking the UI.
         /// </summary>
-        private void HttpWebRequestButton_Callback(IAsyncResult r)
+        private void DownloadFileCallback(IAsyncResult r)
         {
             WebResponse response = null;
             try
@@ -179,7 +178,7 @@ namespace FileController
                         // Example: 1,500 of 10,000 bytes gives 15. With a length of zero the
                         // division yields a non-number, and the cast does not give a meaningful
                         // percentage.
-                        Progress = (int)Math.Floor(((double)currentLength / (double)CurrentFile.Length) * 100);
+                        Progress = (int)Math.Floor(((double)currentLength / CurrentFile.Length) * 100);
                         if (Progress > previousProgress)
                         {
                             previousProgress = Progress;
@@ -188,7 +187,7 @@ namespace FileController
 
                         // Shrinks the final read to the bytes left. Example: length 1,000 and 900
                         // read gives 100. An unknown length (-1) leaves the read size as it is.
-                        if (CurrentFile.Length >= 0 && CurrentFile.Length - totalRead <= 256)
+                        if (CurrentFile.Length >= 0 && CurrentFile.Length - totalRead <= buffer.Length)
                         {
                             read = (int)(CurrentFile.Length - totalRead);
                         }
@@ -205,8 +204,7 @@ namespace FileController
             {
                 // A read or write error keeps the partial file and its entry, as a system cancel
                 // does, and is reported through ServerMessage once the file is closed.
-                var msg = x.Message;
-                error = msg;
+                error = x.Message;
             }
             finally
             {
@@ -268,11 +266,9 @@ namespace FileController
                 ApplicationSettings.RemoveFileDetails(CurrentFile);
                 return;
             }
-            StreamResourceInfo sr = new StreamResourceInfo(e.Result, null);
-
             IsolatedStorageFileStream myfile = null;
             string error = null;
-            Stream stream = sr.Stream;
+            Stream stream = e.Result;
             try
             {
                 if (CurrentFile.Length == 0)
@@ -321,14 +317,14 @@ namespace FileController
                         totalRead += count;
                         currentLength += count;
 
-                        Progress = (int)Math.Floor(((double)currentLength / (double)CurrentFile.Length) * 100);
+                        Progress = (int)Math.Floor(((double)currentLength / CurrentFile.Length) * 100);
                         if (Progress > previousProgress)
                         {
                             previousProgress = Progress;
                             OnPercentageUpdate(this, new EventArgs());
                         }
 
-                        if (CurrentFile.Length >= 0 && CurrentFile.Length - totalRead <= 256)
+                        if (CurrentFile.Length >= 0 && CurrentFile.Length - totalRead <= buffer.Length)
                         {
                             read = (int)(CurrentFile.Length - totalRead);
                         }
@@ -341,8 +337,7 @@ namespace FileController
             }
             catch (Exception x)
             {
-                var msg = x.Message;
-                error = msg;
+                error = x.Message;
             }
             finally
             {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.IO;
 using System.IO.IsolatedStorage;
-using System.Windows.Resources;
 using System.Windows.Media.Imaging;
 
 namespace FileController
@@ -139,10 +138,8 @@ namespace FileController
 
                 return _return.ToArray();
             }
-            catch (Exception x)
+            catch (Exception)
             {
-                var returnx = x.Message;
-
             }
             return new string[0];
         }
@@ -208,14 +205,14 @@ namespace FileController
                 {
                     if (!myIsolatedStorage.FileExists(source))
                         return;
-                    using (IsolatedStorageFileStream myfileor = myIsolatedStorage.OpenFile(source, System.IO.FileMode.Open))
+                    using (IsolatedStorageFileStream sourceFile = myIsolatedStorage.OpenFile(source, System.IO.FileMode.Open))
                     // Copies and then deletes the source, which also removes the source's
                     // thumbnail. Create truncates an existing destination.
                     using (IsolatedStorageFileStream myfile = myIsolatedStorage.OpenFile(dest, System.IO.FileMode.Create))
                     {
-                        byte[] bytes = StreamHelper.ReadToEnd(myfileor);
+                        byte[] bytes = StreamHelper.ReadToEnd(sourceFile);
                         myfile.Write(bytes, 0, bytes.Length);
-                        myfileor.Close();
+                        sourceFile.Close();
                         myfile.Close();
                     }
 
@@ -326,7 +323,6 @@ namespace FileController
 
                 // The caller owns the returned stream and must close it.
                 IsolatedStorageFileStream stream = myIsolatedStorage.OpenFile(file, System.IO.FileMode.Open);
-                StreamResourceInfo sr = new StreamResourceInfo(stream, null);
                 return stream;
 
             }

@@ -138,9 +138,8 @@ namespace FileController
                                 Files.Add(new_f);
                             }
                         }
-                        catch (Exception x)
+                        catch (Exception)
                         {
-                            var msg = x.Message;
                         }
                     }
 

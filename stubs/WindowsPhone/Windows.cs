@@ -3,7 +3,6 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using System.IO;
 using System.Threading;
 using System.Windows.Input;
 using System.Windows.Media;
@@ -176,15 +175,6 @@ namespace System.Windows.Threading
 namespace System.Windows.Input
 {
     public class GestureEventArgs : EventArgs { }
-}
-
-namespace System.Windows.Resources
-{
-    public class StreamResourceInfo
-    {
-        public StreamResourceInfo(Stream stream, string contentType) { Stream = stream; }
-        public Stream Stream { get; private set; }
-    }
 }
 
 namespace System.Windows.Ink
