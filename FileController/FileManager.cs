@@ -273,19 +273,19 @@ namespace FileController
 
                     using (IsolatedStorageFile myIsolatedStorageWrite = IsolatedStorageFile.GetUserStoreForApplication())
                     {
-                        using (IsolatedStorageFileStream stream = new IsolatedStorageFileStream(Path.GetDirectoryName(file) + "/__" + Path.GetFileName(file), System.IO.FileMode.CreateNew, myIsolatedStorageWrite))
+                        using (IsolatedStorageFileStream stream = new IsolatedStorageFileStream(thumb_file, System.IO.FileMode.CreateNew, myIsolatedStorageWrite))
                         {
 
                             double max_w = 200.0;
                             double max_h = 200.0;
                             double hval = 1.0;
                             double wval = 1.0;
-                            // The names are swapped, but the math fits within 200 by 200. Example:
+                            // The smaller scale is used, so the thumbnail fits within 200 by 200. Example:
                             // 800 by 400 gives a scale of 0.25, so the thumbnail is 200 by 100.
-                            if (height > max_w)
-                                wval = (max_w / height);
-                            if (width > max_h)
-                                hval = (max_h / width);
+                            if (height > max_h)
+                                hval = (max_h / height);
+                            if (width > max_w)
+                                wval = (max_w / width);
 
                             double smallest_perc = Math.Min(wval, hval);
 
