@@ -12,7 +12,7 @@ namespace FileController
         /// One shared lock object serializes the read-modify-save cycle on the progress list across
         /// threads.
         /// </summary>
-        private static object SettingsKey = new object();
+        private static object SettingsLock = new object();
 
         //Get the current file settings file from isolated storage
         public static FileSettings GetFileSettings()
@@ -42,7 +42,7 @@ namespace FileController
         /// </summary>
         public static void AddFileDetails(FileDetails fp)
         {
-            lock (SettingsKey)
+            lock (SettingsLock)
             {
                 FileSettings fileSettings = GetFileSettings();
                 if (fileSettings.CurrentProgress.IndexOf(fp) < 0)
@@ -58,7 +58,7 @@ namespace FileController
         /// </summary>
         public static void UpdateFileDetails(FileDetails fp)
         {  
-            lock(SettingsKey) 
+            lock(SettingsLock) 
             {
                 FileSettings fileSettings = GetFileSettings();
                 fileSettings.CurrentProgress[fileSettings.CurrentProgress.IndexOf(fp)] = fp;
@@ -69,7 +69,7 @@ namespace FileController
         
         public static void RemoveFileDetails(FileDetails fp)
         {
-            lock (SettingsKey)
+            lock (SettingsLock)
             {
                 FileSettings fileSettings = GetFileSettings();
                 // Removing an entry that is not present leaves the list unchanged; the settings

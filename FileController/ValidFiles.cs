@@ -77,7 +77,7 @@ namespace FileController
 
     public class ValidFiles
     {
-        static object FileKey = new object();
+        static object FileAssociationLock = new object();
 
         // All file associations, the defaults are stored when none exist yet
         public static ObservableCollection<FileAssociation> GetFileAssociation()
@@ -103,7 +103,7 @@ namespace FileController
         /// </summary>
         static ObservableCollection<FileAssociation> Setup(ObservableCollection<FileAssociation> settings)
         {
-            lock (FileKey)
+            lock (FileAssociationLock)
             {
                 #region Extention List
                 settings.Add(new FileAssociation(".AC3", FileAssociations.Audio, Icons.AC3));
@@ -240,7 +240,7 @@ namespace FileController
         /// </summary>
         public static void AddFileAssociation(FileAssociation fa)
         {
-            lock (FileKey)
+            lock (FileAssociationLock)
             {
                 ObservableCollection<FileAssociation> setting = GetFileAssociation();
                 if (setting.IndexOf(fa) < 0)
@@ -255,7 +255,7 @@ namespace FileController
         /// </summary>
         public static void UpdateFileAssociation(FileAssociation fa)
         {
-            lock (FileKey)
+            lock (FileAssociationLock)
             {
                 ObservableCollection<FileAssociation> setting = GetFileAssociation();
                 // Replaces the entry with the matching extension. If no entry matches, IndexOf
@@ -272,7 +272,7 @@ namespace FileController
         /// </summary>
         public static void RemoveFileAssociation(FileAssociation fa)
         {
-            lock (FileKey)
+            lock (FileAssociationLock)
             {
                 ObservableCollection<FileAssociation> setting = GetFileAssociation();
                 // Removes by extension match, so the argument only needs the right Extention; a
@@ -397,8 +397,8 @@ namespace FileController
                 {
                     // T must match the root contract that was serialized, and any derived types in
                     // the graph must be passed in knownTypes, or ReadObject fails.
-                    var obj = new DataContractSerializer(typeof(T), knownTypes);
-                    return (T)obj.ReadObject(xmlReader);
+                    var ser = new DataContractSerializer(typeof(T), knownTypes);
+                    return (T)ser.ReadObject(xmlReader);
                 }
             }
         }
