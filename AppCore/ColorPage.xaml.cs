@@ -108,7 +108,6 @@ namespace AppCore
             int X = 0;
             int Y = 0;
             int total = 0;
-            int actualcount = 0;
             try
             {
                 // Each swatch is 50 − 2 × 5 = 40 pixels square, placed by margin at column × 50 +
@@ -138,7 +137,6 @@ namespace AppCore
                         for (int b = 25; b < 250; b += 25)
                         {
                             Color col = Color.FromArgb(200, (byte)r, (byte)g, (byte)b);
-                            actualcount += 1;
                             Grid c = new Grid()
                             {
                                 Width = w,

@@ -59,22 +59,22 @@ namespace AppCore
 
         void btnLike_Click(object sender, EventArgs e)
         {
-            var obj = new WebBrowserTask();
-            obj.Uri = new Uri("http://www.facebook.com/belvivik");
-            obj.Show();
+            var task = new WebBrowserTask();
+            task.Uri = new Uri("http://www.facebook.com/belvivik");
+            task.Show();
         }
 
         void btnFollow_Click(object sender, EventArgs e)
         {
-            var obj = new WebBrowserTask();
-            obj.Uri = new Uri("http://twitter.com/belvivik");
-            obj.Show();
+            var task = new WebBrowserTask();
+            task.Uri = new Uri("http://twitter.com/belvivik");
+            task.Show();
         }
 
         void btnReview_Click(object sender, EventArgs e)
         {
-            var obj = new MarketplaceReviewTask();
-            obj.Show();
+            var task = new MarketplaceReviewTask();
+            task.Show();
         }
 
         #endregion
